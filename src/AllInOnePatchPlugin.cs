@@ -117,9 +117,9 @@ namespace CN_AllInOne
         /// <summary>补丁 UnityEngine.GUI / GUILayout 中的 Label/Button 以覆盖 IMGUI 文本</summary>
         private void PatchImGui()
         {
-            var patchText = typeof(AllInOnePatchPlugin).GetMethod("PatchGUITextPostfix",
+            var patchText = typeof(AllInOnePatchPlugin).GetMethod("PatchGUITextPrefix",
                 BindingFlags.Static | BindingFlags.NonPublic);
-            var patchContent = typeof(AllInOnePatchPlugin).GetMethod("PatchGUIContentPostfix",
+            var patchContent = typeof(AllInOnePatchPlugin).GetMethod("PatchGUIContentPrefix",
                 BindingFlags.Static | BindingFlags.NonPublic);
 
             Type[] types = { typeof(GUI), typeof(GUILayout) };
@@ -133,17 +133,17 @@ namespace CN_AllInOne
                     bool hasStr = false, hasContent = false;
                     foreach (var p in ps)
                     {
-                        // Harmony binds the postfix's "ref string text" by name, so only overloads
-                        // whose string parameter is called "text" get the string postfix.
+                        // Harmony binds the prefix's "ref string text" by name, so only overloads
+                        // whose string parameter is called "text" get the string prefix.
                         if (p.ParameterType == typeof(string) && p.Name == "text") hasStr = true;
                         if (p.ParameterType == typeof(GUIContent)) hasContent = true;
                     }
                     try
                     {
-                        // An overload with both a "text" string and a GUIContent gets only the
-                        // string postfix.
-                        if (hasStr) harmony.Patch(m, postfix: new HarmonyMethod(patchText));
-                        else if (hasContent) harmony.Patch(m, postfix: new HarmonyMethod(patchContent));
+                        // Prefixes, so the original draws the translated text. An overload with both
+                        // a "text" string and a GUIContent gets only the string prefix.
+                        if (hasStr) harmony.Patch(m, prefix: new HarmonyMethod(patchText));
+                        else if (hasContent) harmony.Patch(m, prefix: new HarmonyMethod(patchContent));
                     }
                     catch { }
                 }
@@ -174,16 +174,16 @@ namespace CN_AllInOne
             TranslateAndSet(() => __instance.text, v => __instance.text = v);
         }
 
-        /// <summary>GUI / GUILayout 的 Label/Button string 后缀</summary>
-        private static void PatchGUITextPostfix(ref string text)
+        /// <summary>GUI / GUILayout 的 Label/Button string 前缀</summary>
+        private static void PatchGUITextPrefix(ref string text)
         {
             if (string.IsNullOrEmpty(text)) return;
             var translated = TranslateText(text);
             if (translated != null) text = translated;
         }
 
-        /// <summary>GUI / GUILayout 的 Label/Button GUIContent 后缀</summary>
-        private static void PatchGUIContentPostfix(GUIContent content)
+        /// <summary>GUI / GUILayout 的 Label/Button GUIContent 前缀</summary>
+        private static void PatchGUIContentPrefix(GUIContent content)
         {
             if (content == null || string.IsNullOrEmpty(content.text)) return;
             var translated = TranslateText(content.text);
