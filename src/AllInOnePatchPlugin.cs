@@ -78,9 +78,9 @@ namespace CN_AllInOne
         {
             // 覆盖: TMPro.TMP_Text.text setter (后缀)
             var setter = typeof(TMP_Text).GetProperty("text").GetSetMethod();
-            var prefix = typeof(AllInOnePatchPlugin).GetMethod("PatchTMPTextPostfix",
+            var postfix = typeof(AllInOnePatchPlugin).GetMethod("PatchTMPTextPostfix",
                 BindingFlags.Static | BindingFlags.NonPublic);
-            harmony.Patch(setter, postfix: new HarmonyMethod(prefix));
+            harmony.Patch(setter, postfix: new HarmonyMethod(postfix));
         }
 
         /// <summary>
@@ -109,9 +109,9 @@ namespace CN_AllInOne
         {
             // 覆盖: UnityEngine.UI.Text.text setter
             var setter = typeof(Text).GetProperty("text").GetSetMethod();
-            var prefix = typeof(AllInOnePatchPlugin).GetMethod("PatchUnityTextPostfix",
+            var postfix = typeof(AllInOnePatchPlugin).GetMethod("PatchUnityTextPostfix",
                 BindingFlags.Static | BindingFlags.NonPublic);
-            harmony.Patch(setter, postfix: new HarmonyMethod(prefix));
+            harmony.Patch(setter, postfix: new HarmonyMethod(postfix));
         }
 
         /// <summary>补丁 UnityEngine.GUI / GUILayout 中的 Label/Button 以覆盖 IMGUI 文本</summary>
